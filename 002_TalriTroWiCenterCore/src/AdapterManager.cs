@@ -610,6 +610,18 @@ namespace TalriTro.WiCenter.Core
 
 
         /// <summary>
+        /// Gets the device interface Guids of the hardware this manager handles.
+        /// </summary>
+        public abstract Guid[] GetSupportedDevices();
+
+        /// <summary>
+        /// Fills protocols with the protocols this manager makes for a new adapter; returns false
+        /// when the manager does not take the adapter.
+        /// </summary>
+        public abstract bool HandleAdapterCreation(Adapter adapter, ref List<AdapterProtocol> protocols);
+
+
+        /// <summary>
         /// Null throws ArgumentNullException. ParentManager is set even when the protocol is
         /// already listed, and a duplicate is never added twice. On the server the ListUpdated
         /// handler hooks the protocol's events when it is reported as Added.

@@ -532,7 +532,7 @@ namespace TalriTro.WiCenter.Core
         /// </summary>
         /// <param name="wirelessProtocol">The WirelessProtocol to disconnect.</param>
         /// <returns>Result code indicating result of request.</returns>
-        [ReplicationMethod(Methods.Disconnect)]
+        [ReplicationMethod(Methods.Disconnect_Radio)]
         public virtual WiCenterResultCode Disconnect(WirelessProtocol wirelessProtocol)
         {
             return (Invoke<WiCenterResultCode>(Methods.Disconnect_Radio, wirelessProtocol));

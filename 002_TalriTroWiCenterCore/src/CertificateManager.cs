@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Win32;
 using TalriTro.Certificates;
-using TalriTro.Exceptions;
 using TalriTro.Log;
 
 namespace TalriTro.WiCenter.Core

@@ -6,7 +6,6 @@ using TalriTro.Replication;
 using TalriTro.Utility;
 using TalriTro.Certificates;
 using TalriTro.Log;
-using TalriTro.Exceptions;
 using TalriTro.WiCenter.Core.Interfaces;
 using TalriTro.WiCenter.Core;
 
@@ -102,6 +101,45 @@ namespace TalriTro.WiCenter.Core
                     true);
             }
         }
+
+        /// <summary>
+        /// Runs on a pool thread when a request is signalled: hands the agent of every queued
+        /// request, in order, to InitializeWiCenterAgentInterface and on to the agent itself,
+        /// then waits again while still started.
+        /// </summary>
+        private static void ProccessWiCenterAgentLegacyRequest(object state, bool timedOut)
+        {
+            Logging.Add("WiCenterAgentLegacy.ProccessWiCenterAgentLegacyRequest: Starting...", MessageLevel.Debug);
+
+            Queue<WiCenterAgentLegacyRequest> requests = Requests;
+
+            while (Started && requests != null)
+            {
+                WiCenterAgentLegacyRequest request;
+                lock (requests)
+                {
+                    if (requests.Count == 0) { break; }
+                    request = requests.Dequeue();
+                }
+
+                try
+                {
+                    InitializeWiCenterAgentInterface(request._deviceInterface);
+                    request._deviceInterface.InitializeWiCenterAgent();
+                }
+                catch (Exception ex)
+                {
+                    Logging.Add(ex);
+                }
+            }
+
+            if (Started)
+            {
+                RegisterForThreadPoolEvents();
+            }
+
+            Logging.Add("WiCenterAgentLegacy.ProccessWiCenterAgentLegacyRequest: Completed.", MessageLevel.Debug);
+        }
     }
 
     /// <summary>
@@ -111,7 +149,7 @@ namespace TalriTro.WiCenter.Core
     [Serializable]
     public abstract class WiCenterAgentLegacyRequest
     {
-        private IWiCenterAgent _deviceInterface;
+        internal IWiCenterAgent _deviceInterface;
 
         private WiCenterAgentLegacyRequest()
         {

@@ -1,7 +1,6 @@
 using System;
 using TalriTro;
 using TalriTro.Certificates;
-using TalriTro.Exceptions;
 using TalriTro.Replication;
 using TalriTro.WiCenter.Core.Interfaces;
 
@@ -43,6 +42,69 @@ namespace TalriTro.WiCenter.Core
         {
             get { return GetProperty<WirelessDeviceType>(Properties.DeviceType); }
         }
+        #endregion
+
+        #region IWiCenterAgent
+
+        /// <summary>
+        /// Gets unique value that identifies the object.
+        /// </summary>
+        [ReplicationProperty(Properties.DeviceIdentifier)]
+        public virtual ulong DeviceIdentifier
+        {
+            get { return GetProperty<ulong>(Properties.DeviceIdentifier); }
+            protected internal set { SetProperty<ulong>(Properties.DeviceIdentifier, value); }
+        }
+
+        /// <summary>
+        /// Gets the related WiCenter Agents type.
+        /// </summary>
+        [ReplicationProperty(Properties.WiCenterAgent)]
+        public virtual WiCenterAgentType WiCenterAgent
+        {
+            get { return GetProperty<WiCenterAgentType>(Properties.WiCenterAgent); }
+            protected internal set { SetProperty<WiCenterAgentType>(Properties.WiCenterAgent, value); }
+        }
+
+        /// <summary>
+        /// Gets whether or not the WiCenter Agent object has been populated.
+        /// </summary>
+        [ReplicationProperty(Properties.WiCenterAgentPopulated)]
+        public virtual bool WiCenterAgentPopulated
+        {
+            get { return GetProperty<bool>(Properties.WiCenterAgentPopulated); }
+            protected internal set { SetProperty<bool>(Properties.WiCenterAgentPopulated, value); }
+        }
+
+        /// <summary>
+        /// Gets the device image representing this device.
+        /// </summary>
+        [ReplicationProperty(Properties.DeviceImage)]
+        public virtual System.Drawing.Bitmap DeviceImage
+        {
+            get { return GetProperty<System.Drawing.Bitmap>(Properties.DeviceImage); }
+            protected internal set { SetProperty<System.Drawing.Bitmap>(Properties.DeviceImage, value); }
+        }
+
+        /// <summary>
+        /// Gets whether or not a device image was found for this device.
+        /// </summary>
+        [ReplicationProperty(Properties.DeviceImageFound)]
+        public virtual bool DeviceImageFound
+        {
+            get { return GetProperty<bool>(Properties.DeviceImageFound); }
+            protected internal set { SetProperty<bool>(Properties.DeviceImageFound, value); }
+        }
+
+        /// <summary>
+        /// Initializes the associated WiCenter Agent object for this instance, if not populated.
+        /// </summary>
+        [ReplicationMethod(Methods.InitializeWiCenterAgent)]
+        public virtual void InitializeWiCenterAgent()
+        {
+            Invoke(Methods.InitializeWiCenterAgent);
+        }
+
         #endregion
 
         #region Methods

@@ -1,5 +1,4 @@
 using TalriTro.Replication;
-using TalriTro.ErrorManagement;
 using TalriTro.Log;
 using TalriTro.WiCenter.Core;
 

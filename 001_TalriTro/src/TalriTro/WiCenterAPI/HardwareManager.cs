@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TalriTro.Replication;
-using TalriTro.ErrorManagement;
 using TalriTro.Log;
 using TalriTro.WiCenter.Core;
 
@@ -196,18 +195,18 @@ namespace TalriTro.WiCenterAPI
       {
          get
          {
-             // A new list is built on each read. It contains only Initialized protocols of
-             // adapters that are Available. For example, an Available adapter with one Initialized
-             // and one uninitialized protocol adds one entry.
+             // A new list is built on each read. It contains only Enabled protocols of
+             // adapters that are PresentEnabled. For example, a PresentEnabled adapter with one
+             // Enabled and one Disabled protocol adds one entry.
              List<AdapterProtocol> protocols = new List<AdapterProtocol>();
  
              foreach (Adapter adp in Adapters)
              {
-                 if (adp.Availability == AdapterAvailability.Available)
+                 if (adp.Availability == AdapterAvailability.PresentEnabled)
                  {
                      foreach (AdapterProtocol prot in adp.Protocols)
                      {
-                         if (prot.InitializationState == AdapterProtocolInitializationState.Initialized)
+                         if (prot.InitializationState == AdapterProtocolInitializationState.Enabled)
                          {
                              protocols.Add(prot);
                          }

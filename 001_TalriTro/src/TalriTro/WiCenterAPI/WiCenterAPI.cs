@@ -6,7 +6,6 @@ using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.ComponentModel;
 using TalriTro;
-using TalriTro.ErrorManagement;
 using TalriTro.WiCenter.Core;
 using TalriTro.Log;
 using TalriTro.Replication;

@@ -29,7 +29,7 @@ namespace TalriTro.WiCenterSDK
             Logging.Add("AdapterServer.AdapterRemoved: Starting...", Log.MessageLevel.Normal);
 
             // Set before the loop because each protocol copies these values.
-            this.Availability = AdapterAvailability.NotAvailable;
+            this.Availability = AdapterAvailability.NotPresent;
             this.IsPresent = false;
 
             try
@@ -50,12 +50,12 @@ namespace TalriTro.WiCenterSDK
                         {
                             // Lock order is adapter Protocols, then the manager's
                             // WirelessProtocols. Only wireless protocols parented to this adapter
-                            // protocol are marked Disconnected.
+                            // protocol are marked NotConnected.
                             protocol.ParentManager.WirelessProtocols.Lock();
 
                             foreach (WirelessProtocol wirelessProtocol in protocol.ParentManager.WirelessProtocols)
                                 if (wirelessProtocol.ParentAdapterProtocol == protocol)
-                                    wirelessProtocol.SetConnectionState(WirelessProtocolConnectionState.Disconnected);
+                                    wirelessProtocol.SetConnectionState(WirelessProtocolConnectionState.NotConnected);
                         }
                         finally
                         {
@@ -79,7 +79,7 @@ namespace TalriTro.WiCenterSDK
 
             Logging.Add("AdapterServer.AdapterArrival: Starting...", Log.MessageLevel.Normal);
 
-            this.Availability = AdapterAvailability.Available;
+            this.Availability = AdapterAvailability.PresentEnabled;
             this.IsPresent = true;
 
             // Without a parent manager that manages adapters, only the adapter's own flags change.
@@ -228,9 +228,9 @@ namespace TalriTro.WiCenterSDK
 
         public override WiCenterResultCode EnableHardware()
         {
-            // A false result from SetupApi is reported as HardwareChangeFailed.
+            // A false result from SetupApi is reported as OperationFailed.
             if (TalriTro.WindowsAPI.SetupApi.EnableHardware(true, DeviceInterface, AdapterDevicePath) == false)
-                return WiCenterResultCode.HardwareChangeFailed;
+                return WiCenterResultCode.OperationFailed;
 
             return WiCenterResultCode.Success;
         }
@@ -238,7 +238,7 @@ namespace TalriTro.WiCenterSDK
         public override WiCenterResultCode DisableHardware()
         {
             if (TalriTro.WindowsAPI.SetupApi.EnableHardware(false, DeviceInterface, AdapterDevicePath) == false)
-                return WiCenterResultCode.HardwareChangeFailed;
+                return WiCenterResultCode.OperationFailed;
 
             return WiCenterResultCode.Success;
         }

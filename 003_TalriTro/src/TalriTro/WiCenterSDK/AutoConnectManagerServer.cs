@@ -238,7 +238,7 @@ namespace TalriTro.WiCenterSDK
 		public override void PauseIndefinately()
 		{
 			Logging.Add("AutoConnectManager.PauseIndefinately: Sleep indefinately...");
-			State = AutoConnectManagerState.PausedIndefinatly;
+			State = AutoConnectManagerState.PausedIndefinately;
 			WakeupProccessingThread();
 		}
 		
@@ -264,7 +264,7 @@ namespace TalriTro.WiCenterSDK
 			{
 				throw new Exception("Device must have the IConnectable Interface, to be added");
 			}
-			else if (protocol.FamilyType != DeviceFamily.Networking)
+			else if (protocol.FamilyType != DeviceFamily.AccessPoint)
 			{
 				throw new Exception("AutoConnectManager currently only supported networking DeviceFamily types");
 			}
@@ -364,17 +364,15 @@ namespace TalriTro.WiCenterSDK
 							waitTime = ProccessPausedForUserInteractionState();
 							break;
 
-						case AutoConnectManagerState.PausedIndefinatly:
+						case AutoConnectManagerState.PausedIndefinately:
 							// Each wakeup while paused indefinitely just loops back into an
 							// infinite wait until Resume sets Active.
 							waitTime = -1;
 							break;
 						
-						// NotStarted and Disabled keep the previous wait time. After Stop,
-						// _started is false, so the loop exits on the next check.
+						// NotStarted keeps the previous wait time. After Stop, _started is
+						// false, so the loop exits on the next check.
 						case AutoConnectManagerState.NotStarted:
-							break;
-						case AutoConnectManagerState.Disabled:
 							break;
 					}
 					// A wait time of -1 blocks until the next wakeup signal. Any positive value is
@@ -624,7 +622,7 @@ namespace TalriTro.WiCenterSDK
 
 				// Only pairing state changes wake the thread; other radio property updates are
 				// ignored.
-				if (property == WirelessProtocol.Properties.PairingState)
+				if (property == WirelessProtocol.Properties.AuthenticationState)
 				{
 					WakeupProccessingThread();
 				}
@@ -780,7 +778,7 @@ namespace TalriTro.WiCenterSDK
 				{
 					// Adapter protocols that are not yet initialized are skipped until a later
 					// wakeup.
-					if (_adapterProtocol.InitializationState == AdapterProtocolInitializationState.Initalized)
+					if (_adapterProtocol.InitializationState == AdapterProtocolInitializationState.Enabled)
 					{
 						Logging.Add(string.Format("AutoConnectStateInformation.Proccess: Cur/Max Conections {0}/{1}", _adapterProtocol.CurrentNumberOfConnectionsInUse, _adapterProtocol.MaximumNumberOfConnectionsAllowed));
 						bool retryBuildingQueue = false;
@@ -871,7 +869,7 @@ namespace TalriTro.WiCenterSDK
 					{
 						SendProccessingREquiredEvent();
 					}
-					else if (property == AdapterProtocol.Properties.ProtocolState)
+					else if (property == AdapterProtocol.Properties.InitializationState)
 					{
 						// When the protocol state changes, the Queue should be cleared to ensure proper auto-connect
 						// Processing.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TalriTro;
 using TalriTro.WiCenter;
 using TalriTro.WiCenter.Core;
-using TalriTro.Management;
 using TalriTro.Replication;
 using TalriTro.WindowsAPI;
 
@@ -236,6 +235,16 @@ namespace TalriTro.WiCenterSDK
 		{
 			//return wireless protocols
 			return (WirelessProtocols.ToArray());
+		}
+
+		/// <summary>Creates a wireless protocol of the requested type and adds it to the manager</summary>
+		public override WirelessProtocol CreateNewDevice(Type wirelessProtocolType)
+		{
+			Log.Logging.Add(String.Format("RemoteDeviceManager.CreateNewDevice: {0}", wirelessProtocolType), Log.MessageLevel.Debug);
+
+			WirelessProtocol wirelessProtocol = (WirelessProtocol)Activator.CreateInstance(wirelessProtocolType, true);
+			AddWirelessProtocol(wirelessProtocol);
+			return (wirelessProtocol);
 		}
 
 		/// <summary>Deletes the provided device from the local cache of data</summary>

@@ -215,7 +215,7 @@ namespace TalriTro.WiCenterSDK
         }
 
         /// <summary>
-        /// Stops management only on Managed protocols and then pauses auto connect. A failure in
+        /// Stops management only on Enabled protocols and then pauses auto connect. A failure in
         /// one protocol is logged and the rest still run.
         /// </summary>
         static void EnterSuspendMode()
@@ -233,7 +233,7 @@ namespace TalriTro.WiCenterSDK
                     foreach (AdapterProtocol protocol in HardwareManager.AdapterProtocols)
                     {
 
-                        if (protocol.InitializationState == AdapterProtocolInitializationState.Managed)
+                        if (protocol.InitializationState == AdapterProtocolInitializationState.Enabled)
                         {
                             try
                             {
@@ -260,7 +260,7 @@ namespace TalriTro.WiCenterSDK
         }
 
         /// <summary>
-        /// Restarts only protocols that are present and Offline. An adapter removed while asleep
+        /// Restarts only protocols that are present and Disabled. An adapter removed while asleep
         /// stays stopped.
         /// </summary>
         static void LeaveSuspendMode()
@@ -276,7 +276,7 @@ namespace TalriTro.WiCenterSDK
 
                     foreach (AdapterProtocol b in HardwareManager.AdapterProtocols)
                     {
-                        if (b.IsPresent && b.InitializationState == AdapterProtocolInitializationState.Offline)
+                        if (b.IsPresent && b.InitializationState == AdapterProtocolInitializationState.Disabled)
                         {
                             try
                             {

@@ -9,7 +9,6 @@ using TalriTro.WindowsAPI;
 using TalriTro.Log;
 
 using TalriTro.Replication;
-using TalriTro.Management;
 
 namespace TalriTro.WiCenterSDK
 {
@@ -499,7 +498,7 @@ namespace TalriTro.WiCenterSDK
             TalriTro.Log.Logging.Add(String.Format("HardwareManager.HardwareWatcherEvent: {0}:{1}:{2}", args.DeviceEvent, args.DeviceInterface, args.DevicePath), MessageLevel.Debug);
             // Arrivals are routed by registration handle to the owning manager; every other event
             // is routed by device path to an existing adapter.
-            if (args.DeviceEvent == DeviceEventType.ArrivalComplete)
+            if (args.DeviceEvent == NotifyDeviceEvent.DeviceArrival)
             {
                 //Find the AdapterManager for the Registration Handle
                 Monitor.Enter(this.adapterManagerRegistrations);
