@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.Serialization;
 
 using TalriTro.Log;
 
@@ -266,8 +265,12 @@ namespace TalriTro.Replication
 				return null;
 			}
 
-			ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-			return (ReplicationBase)(constructor != null ? constructor.Invoke(null) : FormatterServices.GetUninitializedObject(type));
+			// The constructor with the fewest parameters, given their default values.
+			ConstructorInfo[] constructors = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			Array.Sort(constructors, (first, second) => first.GetParameters().Length.CompareTo(second.GetParameters().Length));
+			ParameterInfo[] parameters = constructors[0].GetParameters();
+			object[] args = Array.ConvertAll(parameters, parameter => parameter.ParameterType.IsValueType ? Activator.CreateInstance(parameter.ParameterType) : null);
+			return (ReplicationBase)constructors[0].Invoke(args);
 		}
 
 		#endregion

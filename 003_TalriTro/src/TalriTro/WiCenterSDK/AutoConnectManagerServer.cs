@@ -454,7 +454,7 @@ namespace TalriTro.WiCenterSDK
 					foreach (AdapterManager aManager in _registeredAutoConnectInterfaces)
 					{
 						// Each manager is unsubscribed in its own try, so one failure does not
-						// stop the others or the Clear.
+						// stop the others. The managers stay registered for the next Start.
 						try
 						{
 							aManager.AdapterProtocols.ListUpdated -= AdapterProtocols_ListUpdated;
@@ -466,15 +466,12 @@ namespace TalriTro.WiCenterSDK
 							Logging.Add(e);
 						}
 					}
-					_registeredAutoConnectInterfaces.Clear();
 				}
 			}
 			catch (Exception e)
 			{
 				Logging.Add(e);
 			}
-
-			_registeredAutoConnectInterfaces = null;
 		}
 		#endregion
 

@@ -301,7 +301,7 @@ namespace TalriTro.WiCenterSDK
             if (foundAdapterManager == null)
             {
                 Logging.Add(String.Format("AdapterManager was not found in our replicated list, creating: {0}", derivedAdapterManagerType), MessageLevel.Debug);
-                foundAdapterManager = Activator.CreateInstance(derivedAdapterManagerType, (bool)true) as AdapterManager;
+                foundAdapterManager = Activator.CreateInstance(derivedAdapterManagerType, new object[] { true }) as AdapterManager;
                 base.AdapterManagers.Add(foundAdapterManager);
             }
 
