@@ -15,6 +15,11 @@ namespace WiCenter.Tests
 {
 	public class CoreTests : IDisposable
 	{
+		public CoreTests()
+		{
+			ReplicationManager.RegisterEndPoint(ReplicationEndPoint.Unknown);
+		}
+
 		public void Dispose()
 		{
 			ReplicationManager.StopReplication();

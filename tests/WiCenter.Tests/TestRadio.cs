@@ -124,10 +124,13 @@ namespace WiCenter.Tests
 			return ConnectionResult.Success;
 		}
 
+		/// <summary>Finds one access point the first time, as a search of the hardware would.</summary>
 		public WiCenterResultCode InitiateRemoteDeviceSearch()
 		{
 			Searches++;
 			SetActivityState(AdapterProtocolActivityState.DiscoveryInProgress);
+			if (ParentManager != null && ParentManager.WirelessProtocols.Count == 0)
+				ParentManager.HandleWirelessRadioCreation(new TestWirelessProtocol("Found", DeviceFamily.AccessPoint), this);
 			return WiCenterResultCode.Success;
 		}
 
