@@ -29,7 +29,7 @@ namespace TalriTro.Log
 
 		public static void Add(Exception exception)
 		{
-			Add(exception.ToString(), MessageLevel.Exception);
+			Add(exception.ToString().Replace(Environment.NewLine, " | "), MessageLevel.Exception);
 		}
 	}
 }

@@ -46,7 +46,6 @@ namespace TalriTro.Replication
 		{
 			ConnectionHost host = new ConnectionHost();
 			host._listener = new TcpListener(IPAddress.Loopback, Port);
-			host._listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			host._listener.Start();
 			host._thread = new Thread(host.Accept);
 			host._thread.Name = "ReplicationListener";
