@@ -136,6 +136,7 @@ namespace WiCenter.Tests
 
 			WirelessProtocol found = Assert.Single(manager.WirelessProtocols);
 			Assert.Contains(found, devices.WirelessProtocols);
+			Assert.Equal(WiCenterResultCode.Success, protocol.Disconnect(found));
 			found.Reject();
 			try
 			{

@@ -124,6 +124,14 @@ namespace WiCenter.Tests
 			return ConnectionResult.Success;
 		}
 
+		public override WiCenterResultCode Disconnect(WirelessProtocol wirelessProtocol)
+		{
+			if (Client)
+				return base.Disconnect(wirelessProtocol);
+			wirelessProtocol.SetConnectionState(WirelessProtocolConnectionState.NotConnected);
+			return WiCenterResultCode.Success;
+		}
+
 		/// <summary>Finds one access point the first time, as a search of the hardware would.</summary>
 		public WiCenterResultCode InitiateRemoteDeviceSearch()
 		{
