@@ -189,17 +189,21 @@ namespace TalriTro.WiCenter.Core
             {              
                 if (newProtocolConnectOrder.Contains(RadioList[i]))
                 {
-                    this.SwapRadios(RadioList[i], newProtocolConnectOrder[j]);
+                    // The wanted entry is asked ahead of the entry at position i.
+                    this.SwapRadios(newProtocolConnectOrder[j], RadioList[i]);
 
                     // SwapRadios goes through Invoke, so this polls every 5 ms on the calling
-                    // thread. The wait ends only when position i holds the wanted entry.
-                    while (RadioList[i] != newProtocolConnectOrder[j])
+                    // thread. The wait ends when position i holds the wanted entry, or after a
+                    // few seconds when the swap did not happen (a wanted entry that is not in the
+                    // list, for instance).
+                    DateTime startTime = DateTime.Now;
+                    while ((RadioList[i] != newProtocolConnectOrder[j]) && (DateTime.Now.Subtract(startTime).TotalSeconds <= 3))
                     { 
                         Thread.Sleep(5);
                     }
 
-                    // j advances only after a swap, so each wanted entry is placed once, in the
-                    // given order.
+                    // j advances only after a swap or a wait that ran out, so each wanted entry
+                    // is asked for once, in the given order.
                     j++;
                 }
             }

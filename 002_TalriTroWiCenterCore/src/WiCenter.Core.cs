@@ -322,7 +322,8 @@ namespace TalriTro.WiCenter.Core
 			byte[] random = new byte[6];
 
 			// The bytes come from a cryptographic generator rather than System.Random.
-			System.Security.Cryptography.RandomNumberGenerator.Create().GetBytes(random);
+			using (System.Security.Cryptography.RandomNumberGenerator generator = System.Security.Cryptography.RandomNumberGenerator.Create())
+				generator.GetBytes(random);
 
 			// make sure it is compatible with Bluetooth and Wi-Fi devices
 			mac.byte0 = 0;

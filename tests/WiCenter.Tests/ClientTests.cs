@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using TalriTro.Replication;
 using TalriTro.WiCenter.Core;
 using TalriTro.WiCenterAPI;
 using Xunit;
@@ -172,6 +173,13 @@ namespace WiCenter.Tests
 			Assert.Same(protocol, completedBy);
 			Assert.False(hardware.DiscoveryInProgress);
 			Assert.False(hardware.IsDiscoveryActive(typeof(TestAdapterProtocol)));
+
+			hardware.Dispose();
+			initiatedBy = null;
+			protocol.ReportDiscovery(true);
+			Assert.Null(initiatedBy);
+			Assert.False(hardware.DiscoveryInProgress);
+			Assert.False(hardware.IsDiscoveryActive(typeof(TestAdapterProtocol)));
 		}
 
 		class RecordingSynchronizer : ISynchronizeInvoke
@@ -213,6 +221,18 @@ namespace WiCenter.Tests
 			WiCenterAPI.ApplicationUnregisteredEvent += onUnregistered;
 			try
 			{
+				ReplicationManager.RegisterEndPoint(ReplicationEndPoint.Server);
+				Assert.True(ReplicationManager.StartReplication());
+				try
+				{
+					Assert.Equal(RegistrationResult.Failed, WiCenterAPI.RegisterApplication(Guid.NewGuid(), "WiCenter.Tests"));
+					Assert.Equal(RegistrationState.NotRegistered, WiCenterAPI.State);
+				}
+				finally
+				{
+					ReplicationManager.StopReplication();
+				}
+
 				Assert.Equal(RegistrationResult.Success, WiCenterAPI.RegisterApplication(Guid.NewGuid(), "WiCenter.Tests"));
 				Assert.True(lost.WaitOne(20000));
 				Assert.True(unregistered.WaitOne(20000));

@@ -295,9 +295,9 @@ namespace WiCenter.Tests
 			foreach (WirelessProtocol radio in new[] { a, b, c, d })
 				autoConnect.AddRadio(radio);
 
-			autoConnect.SwapRadios(b, d);
+			autoConnect.SwapRadios(d, b);
 			Assert.Equal(new WirelessProtocol[] { a, d, c, b }, autoConnect.RadioList.ToArray());
-			autoConnect.SwapRadios(b, a);
+			autoConnect.SwapRadios(a, b);
 			Assert.Equal(new WirelessProtocol[] { a, d, c, b }, autoConnect.RadioList.ToArray());
 
 			autoConnect.RemoveRadio(d);
@@ -305,6 +305,10 @@ namespace WiCenter.Tests
 			autoConnect.AddRadio(b);
 			Assert.Equal(new WirelessProtocol[] { a, c, b }, autoConnect.RadioList.ToArray());
 			autoConnect.ReOrderAutoList(new List<WirelessProtocol> { b, a });
+			Assert.Equal(new WirelessProtocol[] { b, c, a }, autoConnect.RadioList.ToArray());
+
+			System.Threading.Tasks.Task reorder = System.Threading.Tasks.Task.Run(() => autoConnect.ReOrderAutoList(new List<WirelessProtocol> { d, c }));
+			Assert.True(reorder.Wait(15000), "ReOrderAutoList did not return for a radio that is not in the list");
 			Assert.Equal(new WirelessProtocol[] { b, c, a }, autoConnect.RadioList.ToArray());
 		}
 	}

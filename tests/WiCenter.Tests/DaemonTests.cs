@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using Microsoft.Win32;
 using TalriTro.WiCenter.Core;
@@ -19,6 +21,15 @@ namespace WiCenter.Tests
 			if (WiCenterDaemon.Started)
 				WiCenterDaemon.Stop();
 			SetupApi.UnplugDevice(SecondPath);
+		}
+
+		static int ConnectionPort
+		{
+			get
+			{
+				int port;
+				return int.TryParse(Environment.GetEnvironmentVariable("TALRITRO_REPLICATION_PORT"), out port) ? port : 47811;
+			}
 		}
 
 		static bool Start()
@@ -45,6 +56,17 @@ namespace WiCenter.Tests
 		public void StartMakesTheManagersAndAdaptsThePresentDevice()
 		{
 			Assert.False(WiCenterDaemon.Stop());
+			TcpListener portTaken = new TcpListener(IPAddress.Loopback, ConnectionPort);
+			portTaken.Start();
+			try
+			{
+				Assert.False(Start());
+			}
+			finally
+			{
+				portTaken.Stop();
+			}
+
 			RegistryKey service = Registry.LocalMachine.CreateSubKey(@"Software\TalriTro\WiCenterService");
 			service.SetValue("Region", (int)RegionIdentifier.Japan);
 			try
@@ -57,6 +79,7 @@ namespace WiCenter.Tests
 			}
 
 			Assert.True(WiCenterDaemon.Started);
+			Assert.Equal(3, WiCenterDaemon.RadioAssemblies.Count);
 			Assert.NotNull(WiCenterDaemon.RemoteDeviceManager);
 			Assert.NotNull(WiCenterDaemon.NetworkAutoConnectManager);
 			TestAdapterManager manager = Manager;
@@ -172,7 +195,7 @@ namespace WiCenter.Tests
 
 			TestWirelessProtocol second = new TestWirelessProtocol("AP2", DeviceFamily.AccessPoint);
 			autoConnect.AddRadio(second);
-			autoConnect.SwapRadios(radio, second);
+			autoConnect.SwapRadios(second, radio);
 			Assert.Equal(new WirelessProtocol[] { second, radio }, autoConnect.RadioList.ToArray());
 			manager.RemoveRadio(radio);
 			Assert.Equal(new WirelessProtocol[] { second }, autoConnect.RadioList.ToArray());
@@ -193,9 +216,14 @@ namespace WiCenter.Tests
 
 			WirelessDevice device = new WirelessDevice();
 			device.WirelessProtocols.Add(radio);
+			TestWirelessProtocol sameDevice = new TestWirelessProtocol("Phone", DeviceFamily.Computers);
+			device.WirelessProtocols.Add(sameDevice);
 			devices.WirelessDevices.Add(device);
-			radio.SetAuthenticationState(WirelessRadioAuthentication.Authenticated);
-			radio.SetConnectionState(WirelessProtocolConnectionState.Connected);
+			foreach (TestWirelessProtocol protocol in new[] { radio, sameDevice })
+			{
+				protocol.SetAuthenticationState(WirelessRadioAuthentication.Authenticated);
+				protocol.SetConnectionState(WirelessProtocolConnectionState.Connected);
+			}
 			Assert.Single(devices.GetDevices<WirelessDevice>());
 			Assert.Single(devices.GetDevices<WirelessDevice>("Phone"));
 			Assert.Empty(devices.GetDevices<WirelessDevice>("Printer"));
@@ -216,7 +244,7 @@ namespace WiCenter.Tests
 			Assert.True(radio.Destroyed);
 			Assert.DoesNotContain(radio, devices.WirelessProtocols);
 			Assert.DoesNotContain(radio, manager.WirelessProtocols);
-			Assert.Empty(device.WirelessProtocols);
+			Assert.Equal(new WirelessProtocol[] { sameDevice }, device.WirelessProtocols.ToArray());
 
 			devices.DeleteDevice(kept);
 			Assert.Equal(WirelessRadioAuthentication.Unauthenticated, kept.AuthenticationState);
@@ -238,6 +266,10 @@ namespace WiCenter.Tests
 			Assert.Equal(AdapterProtocolInitializationState.Disabled, FirstProtocol.InitializationState);
 			Assert.False(manager.IsInitialized);
 			SetupApi.PlugDevice(TestAdapterManager.Device(SecondPath));
+			Assert.Null(FindAdapter(SecondPath));
+			SystemDevice ofSecondInterface = TestAdapterManager.Device(SecondPath);
+			ofSecondInterface.DeviceInterfaceGuid = TestAdapterManager.SecondInterface;
+			SetupApi.PlugDevice(ofSecondInterface);
 			Assert.Null(FindAdapter(SecondPath));
 
 			manager.ManageAdapters = true;

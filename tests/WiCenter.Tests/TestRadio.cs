@@ -12,12 +12,13 @@ using Xunit;
 namespace WiCenter.Tests
 {
 	/// <summary>
-	/// The tests' radio extension (the caller's part): a manager of one device interface that plugs
+	/// The tests' radio extension (the caller's part): a manager of two device interfaces that plugs
 	/// one device of it into the device stand-in when the service makes it.
 	/// </summary>
 	public class TestAdapterManager : AdapterManager, IAutoConnectableManager
 	{
 		public static readonly Guid DeviceInterface = new Guid("5B0F3A4C-7D21-4C6B-9E59-1F2A3B4C5D6E");
+		public static readonly Guid SecondInterface = new Guid("5B0F3A4C-7D21-4C6B-9E59-1F2A3B4C5D6F");
 		public const string DevicePath = @"\\?\usb#vid_0001&pid_0001#test#{5b0f3a4c}";
 
 		public AutoConnectAddRadio AddRadio;
@@ -40,7 +41,7 @@ namespace WiCenter.Tests
 
 		public override Guid[] GetSupportedDevices()
 		{
-			return new Guid[] { DeviceInterface };
+			return new Guid[] { DeviceInterface, SecondInterface };
 		}
 
 		public override bool HandleAdapterCreation(Adapter adapter, ref List<AdapterProtocol> protocols)

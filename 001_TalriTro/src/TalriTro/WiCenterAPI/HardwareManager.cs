@@ -39,6 +39,14 @@ namespace TalriTro.WiCenterAPI
       {
          if (isDisposing)
          {
+            // The handlers that OnItemInitialized attached come off, so no discovery event reaches
+            // a disposed manager.
+            AdapterProtocols.ListUpdated -= new EventHandler<ReplicatedList<AdapterProtocol>.ReplicatedListUpdatedEventArgs>(AdapterProtocols_ListUpdated);
+            foreach (AdapterProtocol adapterProtocol in AdapterProtocols.ToArray())
+            {
+               adapterProtocol.DiscoveryInitiatedEvent -= new ReplicationEventHandler<DiscoveryInitiatedArgs>(adapterProtocol_DiscoveryInitiatedEvent);
+               adapterProtocol.DiscoveryCompletedEvent -= new ReplicationEventHandler<DiscoveryCompletedArgs>(adapterProtocol_DiscoveryCompletedEvent);
+            }
             // The null check lets Dispose run more than once without failing.
             if (_discoveryInProgressList != null)
             {
@@ -161,7 +169,8 @@ namespace TalriTro.WiCenterAPI
       {
          get
          {
-            if (_discoveryInProgressList.Count > 0) return true;
+            // A disposed manager has no list and no discovery in progress.
+            if ((_discoveryInProgressList != null) && (_discoveryInProgressList.Count > 0)) return true;
             return false;
          }
       }
@@ -173,6 +182,7 @@ namespace TalriTro.WiCenterAPI
       /// <value>Returns whether discovery is in progress on the specified adapter protocol type or not.</value>
       public bool IsDiscoveryActive(Type adapterProtocolType)
       {
+         if (_discoveryInProgressList == null) return false;
          lock (_discoveryInProgressList)
          {
             foreach (AdapterProtocol adapterprot in _discoveryInProgressList)

@@ -120,6 +120,11 @@ namespace TalriTro.WiCenterAPI
             else
             {
                Logging.Add("WiCenterAPI.RegisterApplication: Client has failed to be started", MessageLevel.Warning);
+               // Nothing was started, so the handlers come off again and a later RegisterApplication
+               // may try anew.
+               ClientReplication.ClientRegistered -= new EventHandler(Client_ClientRegistered);
+               ClientReplication.ClientConnectionError -= new EventHandler(Client_ClientConnectionError);
+               registrationState = RegistrationState.NotRegistered;
                result = RegistrationResult.Failed;
             }
          }
@@ -359,7 +364,11 @@ namespace TalriTro.WiCenterAPI
          get
          {
             // ToArray returns a snapshot, so later registrations do not change the returned array.
-            return ExtensionAssemblies.ToArray();
+            // It is taken under the lock that the writers take.
+            lock (ExtensionAssemblies)
+            {
+               return ExtensionAssemblies.ToArray();
+            }
          }
       }
       #endregion

@@ -146,6 +146,8 @@ namespace TalriTro.WiCenterSDK
 					_autoConnectThread = null;
 					lock (_stateList)
 					{
+						foreach (AdapterProtocol adapterProtocol in _stateList.Keys)
+							((ReplicationBase)adapterProtocol).OnMethodInvokedEvent -= new EventHandler<ReplicationMethodInvoked>(adapterProtocol_OnMethodInvokedEvent);
 						foreach (AutoConnectStateInformation stateInfo in _stateList.Values)
 						{
 							// The handler is detached before disposal, so a state object being
@@ -324,17 +326,17 @@ namespace TalriTro.WiCenterSDK
 			// First, check to see if these radios do not match, and see if
 			// the second radio is in a higher position than the first.  then swap
 			// them so that second would go to the first's position.
-			if ((firstProtocol != secondProtocol) && (RadioList.IndexOf(firstProtocol) < RadioList.IndexOf(secondProtocol)))
+			if ((firstProtocol != secondProtocol) && (RadioList.IndexOf(firstProtocol) > RadioList.IndexOf(secondProtocol)))
 			{
-				// Worked example: with [A, B, C, D], first B and second D, B is inserted before D
+				// Worked example: with [A, B, C, D], first D and second B, B is inserted before D
 				// to give [A, B, C, B, D], the earlier B is removed to give [A, C, B, D], D is
 				// removed to give [A, C, B], and D is reinserted at B's old index 1 to give [A, D,
 				// C, B].
-				int originalFirstIndex = RadioList.IndexOf(firstProtocol);
-				RadioList.Insert(RadioList.IndexOf(secondProtocol), firstProtocol);
-				RadioList.Remove(firstProtocol);
+				int originalSecondIndex = RadioList.IndexOf(secondProtocol);
+				RadioList.Insert(RadioList.IndexOf(firstProtocol), secondProtocol);
 				RadioList.Remove(secondProtocol);
-				RadioList.Insert(originalFirstIndex, secondProtocol);
+				RadioList.Remove(firstProtocol);
+				RadioList.Insert(originalSecondIndex, firstProtocol);
 			}
 		}
 		#region Thread Type Methods
@@ -593,6 +595,7 @@ namespace TalriTro.WiCenterSDK
 				{
 					stateInfo = _stateList[adapterProtocol];
 					_stateList.Remove(adapterProtocol);
+					((ReplicationBase)adapterProtocol).OnMethodInvokedEvent -= new EventHandler<ReplicationMethodInvoked>(adapterProtocol_OnMethodInvokedEvent);
 				}
 			}
 

@@ -92,6 +92,7 @@ namespace TalriTro.WiCenterSDK
 								if (aWirelessProtocol.Name == deviceName)
 								{
 									deviceList.Add((RemoteDeviceType)remoteDevice);
+									break;
 								}
 							}
 						}
@@ -130,6 +131,7 @@ namespace TalriTro.WiCenterSDK
 								if (aWirelessProtocol.ConnectionState == deviceConnection)
 								{
 									deviceList.Add((RemoteDeviceType)remoteDevice);
+									break;
 								}
 							}
 						}
@@ -168,6 +170,7 @@ namespace TalriTro.WiCenterSDK
 								if (aWirelessProtocol.AuthenticationState == authenticationStatus)
 								{
 									deviceList.Add((RemoteDeviceType)remoteDevice);
+									break;
 								}
 							}
 						}
@@ -206,6 +209,7 @@ namespace TalriTro.WiCenterSDK
 								if (aWirelessProtocol.FamilyType == deviceFamily)
 								{
 									deviceList.Add((RemoteDeviceType)remoteDevice);
+									break;
 								}
 							}
 						}

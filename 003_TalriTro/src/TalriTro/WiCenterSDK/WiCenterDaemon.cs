@@ -129,6 +129,13 @@ namespace TalriTro.WiCenterSDK
                 }
                 else
                     Logging.Add("WiCenterDaemon failed to load radio assemblies", MessageLevel.Error);
+
+                // A failed step undoes the ones before it, in Stop's order, so a later Start
+                // begins afresh.
+                UnloadRadioAssemblies();
+                Server.Stop();
+                HardwareWatcher.StopHardwareWatcher();
+                Cleanup();
             }
             else
                 Logging.Add("Cannot Start WiCenterDaemon - It's already Started", MessageLevel.Warning);
@@ -192,7 +199,8 @@ namespace TalriTro.WiCenterSDK
             }
             catch (Exception e)
             {
-                // Any exception makes Start fail. Managers already assigned stay assigned.
+                // Any exception makes Start fail. Start then disposes the managers already
+                // assigned.
                 Logging.Add(e);
             }
 

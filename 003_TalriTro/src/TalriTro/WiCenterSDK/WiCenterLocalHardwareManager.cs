@@ -199,16 +199,14 @@ namespace TalriTro.WiCenterSDK
             Monitor.Enter(adapterManagerRegistrations);
             try
             {
-                foreach (KeyValuePair<System.IntPtr, AdapterManager> pair in adapterManagerRegistrations)
+                // A manager holds a handle for each interface Guid it reported. The walk is over a
+                // copy, because removing an entry invalidates the dictionary enumerator.
+                foreach (KeyValuePair<System.IntPtr, AdapterManager> pair in new List<KeyValuePair<System.IntPtr, AdapterManager>>(adapterManagerRegistrations))
                 {
                     if (pair.Value==adapterManager)
                     {
                         TalriTro.WindowsAPI.HardwareWatcher.UnregisterDeviceInterface(pair.Key);
                         adapterManagerRegistrations.Remove(pair.Key);
-                        // The break is required because removing an entry invalidates the
-                        // dictionary enumerator; each manager is expected to hold at most one
-                        // handle here.
-                        break;
                     }
                 }
             }
@@ -501,14 +499,17 @@ namespace TalriTro.WiCenterSDK
             if (args.DeviceEvent == NotifyDeviceEvent.DeviceArrival)
             {
                 //Find the AdapterManager for the Registration Handle
-                Monitor.Enter(this.adapterManagerRegistrations);
+                // The map is read once, because Dispose may null the field meanwhile.
+                Dictionary<IntPtr, AdapterManager> registrations = this.adapterManagerRegistrations;
+                if (registrations == null) return;
+                Monitor.Enter(registrations);
                 try
                 {
-                    adapterManagerRegistrations.TryGetValue(args.RegistrationHandle, out foundAdapterManager);
+                    registrations.TryGetValue(args.RegistrationHandle, out foundAdapterManager);
                 }
                 finally
                 {
-                    Monitor.Exit(this.adapterManagerRegistrations);
+                    Monitor.Exit(registrations);
                 }
 
                 if (foundAdapterManager != null)
