@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using Microsoft.Win32;
+using TalriTro.Replication;
 using TalriTro.WiCenter.Core;
 using TalriTro.WiCenterSDK;
 using TalriTro.WindowsAPI;
@@ -21,15 +20,6 @@ namespace WiCenter.Tests
 			if (WiCenterDaemon.Started)
 				WiCenterDaemon.Stop();
 			SetupApi.UnplugDevice(SecondPath);
-		}
-
-		static int ConnectionPort
-		{
-			get
-			{
-				int port;
-				return int.TryParse(Environment.GetEnvironmentVariable("TALRITRO_REPLICATION_PORT"), out port) ? port : 47811;
-			}
 		}
 
 		static bool Start()
@@ -56,15 +46,15 @@ namespace WiCenter.Tests
 		public void StartMakesTheManagersAndAdaptsThePresentDevice()
 		{
 			Assert.False(WiCenterDaemon.Stop());
-			TcpListener portTaken = new TcpListener(IPAddress.Loopback, ConnectionPort);
-			portTaken.Start();
+			ReplicationManager.RegisterEndPoint(ReplicationEndPoint.Server);
+			Assert.True(ReplicationManager.StartReplication());
 			try
 			{
 				Assert.False(Start());
 			}
 			finally
 			{
-				portTaken.Stop();
+				ReplicationManager.StopReplication();
 			}
 
 			RegistryKey service = Registry.LocalMachine.CreateSubKey(@"Software\TalriTro\WiCenterService");
