@@ -645,18 +645,18 @@ namespace TalriTro.WiCenter.Core
             // ParentManager is read once into a local, so the null check and the loop use the same
             // manager even if the property changes meanwhile. When there is no manager or list,
             // InitializationState is still set to Disabled.
-            AdapterManager tmp = ParentManager;
+            AdapterManager parentManager = ParentManager;
             
             //Set the WirelessProtocols as not connected.
-            if(tmp != null && tmp.WirelessProtocols != null)
+            if(parentManager != null && parentManager.WirelessProtocols != null)
             {
                 try
                 {
                     // The list stays locked for the whole walk so it cannot change during
                     // enumeration. UnLock sits in finally, so an exception from SetConnectionState
                     // still releases the lock before Disabled would be set.
-                    tmp.WirelessProtocols.Lock();
-                    foreach(WirelessProtocol wp in tmp.WirelessProtocols)
+                    parentManager.WirelessProtocols.Lock();
+                    foreach(WirelessProtocol wp in parentManager.WirelessProtocols)
                     {
                         // Only protocols whose parent is this instance are touched. Other
                         // protocols on the same manager keep their state.
@@ -668,7 +668,7 @@ namespace TalriTro.WiCenter.Core
                 }
                 finally
                 {
-                    tmp.WirelessProtocols.UnLock();
+                    parentManager.WirelessProtocols.UnLock();
                 }
             }
             //Now set the AdapterProtocol as disabled.

@@ -153,7 +153,7 @@ namespace TalriTro.WiCenter.Core
 			{
 				// A new array is built on every read, so writing to the returned array does not
 				// change this address.
-				byte[] address = new byte[6];
+				byte[] address = new byte[SizeOf];
 
 				address[0] = byte0;
 				address[1] = byte1;
@@ -169,7 +169,7 @@ namespace TalriTro.WiCenter.Core
 			{
 				// Arrays longer than six bytes are accepted and only the first six are used. A
 				// null or shorter array throws ArgumentException and leaves the fields unchanged.
-				if (value == null || value.Length < 6)
+				if (value == null || value.Length < SizeOf)
 					throw new System.ArgumentException("value must be at least 6 bytes length");
 
 				byte0 = value[0];
@@ -319,7 +319,7 @@ namespace TalriTro.WiCenter.Core
 		{
 			MacAddress mac = new MacAddress();
 
-			byte[] random = new byte[6];
+			byte[] random = new byte[SizeOf];
 
 			// The bytes come from a cryptographic generator rather than System.Random.
 			using (System.Security.Cryptography.RandomNumberGenerator generator = System.Security.Cryptography.RandomNumberGenerator.Create())

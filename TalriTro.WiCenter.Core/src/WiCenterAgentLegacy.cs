@@ -91,13 +91,13 @@ namespace TalriTro.WiCenter.Core
 
             if (Started)
             {
-                // A timeout of -1 waits indefinitely. With executeOnlyOnce true, each registration
+                // Timeout.Infinite waits indefinitely. With executeOnlyOnce true, each registration
                 // fires the callback at most once.
                 RequestWaitHandle = ThreadPool.RegisterWaitForSingleObject
                     (RequestDataEvent, 
                     new WaitOrTimerCallback(ProccessWiCenterAgentLegacyRequest),
                     null,
-                    -1,
+                    Timeout.Infinite,
                     true);
             }
         }
