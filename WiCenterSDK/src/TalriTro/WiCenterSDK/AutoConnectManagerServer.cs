@@ -147,7 +147,7 @@ namespace TalriTro.WiCenterSDK
 					lock (_stateList)
 					{
 						foreach (AdapterProtocol adapterProtocol in _stateList.Keys)
-							((ReplicationBase)adapterProtocol).OnMethodInvokedEvent -= new EventHandler<ReplicationMethodInvoked>(adapterProtocol_OnMethodInvokedEvent);
+							adapterProtocol.OnMethodInvokedEvent -= new EventHandler<ReplicationMethodInvoked>(adapterProtocol_OnMethodInvokedEvent);
 						foreach (AutoConnectStateInformation stateInfo in _stateList.Values)
 						{
 							// The handler is detached before disposal, so a state object being
@@ -347,7 +347,7 @@ namespace TalriTro.WiCenterSDK
 		/// </summary>
 		private void ProccessAutoConnectOperations()
 		{
-			int waitTime = -1;
+			int waitTime = Timeout.Infinite;
 			try
 			{
 				// The exit event is reset when the thread starts, so a later Stop waits for this
@@ -369,7 +369,7 @@ namespace TalriTro.WiCenterSDK
 						case AutoConnectManagerState.PausedIndefinately:
 							// Each wakeup while paused indefinitely just loops back into an
 							// infinite wait until Resume sets Active.
-							waitTime = -1;
+							waitTime = Timeout.Infinite;
 							break;
 						
 						// NotStarted keeps the previous wait time. After Stop, _started is
@@ -377,8 +377,8 @@ namespace TalriTro.WiCenterSDK
 						case AutoConnectManagerState.NotStarted:
 							break;
 					}
-					// A wait time of -1 blocks until the next wakeup signal. Any positive value is
-					// a timeout in milliseconds, after which the state is evaluated again.
+					// A wait time of Timeout.Infinite blocks until the next wakeup signal. Any positive
+					// value is a timeout in milliseconds, after which the state is evaluated again.
 					_sleepEvent.WaitOne(waitTime, true);
 					// The event is manual-reset, so it stays signalled until this reset; without
 					// the reset every later wait would return at once.
@@ -437,7 +437,7 @@ namespace TalriTro.WiCenterSDK
 
 			// Active processing then sleeps until an event wakes it, such as a pairing change, a
 			// connection count or protocol state change, an added or removed radio, or Resume.
-			return -1;
+			return Timeout.Infinite;
 		}
 		#endregion
 
@@ -460,7 +460,7 @@ namespace TalriTro.WiCenterSDK
 						try
 						{
 							aManager.AdapterProtocols.ListUpdated -= AdapterProtocols_ListUpdated;
-							((ReplicationBase)aManager).OnMethodInvokedEvent -= adapterManager_OnMethodInvokedEvent;
+							aManager.OnMethodInvokedEvent -= adapterManager_OnMethodInvokedEvent;
 							aManager.WirelessProtocols.OnListItemMethodInvokedEvent -= WirelessProtocols_OnListItemMethodInvokedEvent;
 						}
 						catch (Exception e)
@@ -538,7 +538,7 @@ namespace TalriTro.WiCenterSDK
 					try
 					{
 						aManager.AdapterProtocols.ListUpdated += AdapterProtocols_ListUpdated;
-						((ReplicationBase)aManager).OnMethodInvokedEvent += adapterManager_OnMethodInvokedEvent;
+						aManager.OnMethodInvokedEvent += adapterManager_OnMethodInvokedEvent;
 						aManager.WirelessProtocols.OnListItemMethodInvokedEvent += WirelessProtocols_OnListItemMethodInvokedEvent;
 					}
 					catch (Exception e)
@@ -574,7 +574,7 @@ namespace TalriTro.WiCenterSDK
 				{
 					stateInfo = new AutoConnectStateInformation(this, adapterProtocol);
 					stateInfo.ProccessingRequired += new EventHandler(stateInfo_ProccessingRequired);
-					((ReplicationBase)adapterProtocol).OnMethodInvokedEvent += new EventHandler<ReplicationMethodInvoked>(adapterProtocol_OnMethodInvokedEvent);
+					adapterProtocol.OnMethodInvokedEvent += new EventHandler<ReplicationMethodInvoked>(adapterProtocol_OnMethodInvokedEvent);
 					_stateList.Add(adapterProtocol, stateInfo);
 				}
 			}
@@ -595,7 +595,7 @@ namespace TalriTro.WiCenterSDK
 				{
 					stateInfo = _stateList[adapterProtocol];
 					_stateList.Remove(adapterProtocol);
-					((ReplicationBase)adapterProtocol).OnMethodInvokedEvent -= new EventHandler<ReplicationMethodInvoked>(adapterProtocol_OnMethodInvokedEvent);
+					adapterProtocol.OnMethodInvokedEvent -= new EventHandler<ReplicationMethodInvoked>(adapterProtocol_OnMethodInvokedEvent);
 				}
 			}
 
@@ -614,7 +614,7 @@ namespace TalriTro.WiCenterSDK
 		/// </summary>
 		/// <param name="sender">Always null.</param>
 		/// <param name="e">Contains the old and new value of the item that is updated.</param>
-		private new void RadioList_OnListItemCachedPropertyUpdate(object sender, PropertyUpdateEventArgs e)
+		private void RadioList_OnListItemCachedPropertyUpdate(object sender, PropertyUpdateEventArgs e)
 		{
 			if (e.PropertyIdentifier is WirelessProtocol.Properties)
 			{
@@ -634,7 +634,7 @@ namespace TalriTro.WiCenterSDK
 		/// </summary>
 		/// <param name="sender">Always null.</param>
 		/// <param name="e">Contains the ID of the method invoked</param>
-		private new void WirelessProtocols_OnListItemMethodInvokedEvent(object sender, ReplicationMethodInvoked e)
+		private void WirelessProtocols_OnListItemMethodInvokedEvent(object sender, ReplicationMethodInvoked e)
 		{
 			// Any method invoked on a wireless protocol counts as user interaction and pauses
 			// auto-connect for 60 seconds.

@@ -232,7 +232,7 @@ namespace TalriTro.WiCenterSDK
             {
                 // Set before the work, so a second suspend event during this call returns at once.
                 suspendMode = true;
-                Logging.Add(String.Format("WiCenterDaemon.EnterSuspendMode: Starting...", new object[0]), MessageLevel.Normal);
+                Logging.Add("WiCenterDaemon.EnterSuspendMode: Starting...", MessageLevel.Normal);
 
                 try
                 {
@@ -263,7 +263,7 @@ namespace TalriTro.WiCenterSDK
 
                 // Paused only after every adapter protocol has been stopped.
                 NetworkAutoConnectManager.PauseIndefinately();
-                Logging.Add(String.Format("WiCenterDaemon.EnterSuspendMode: Completed.", new object[0]), MessageLevel.Normal);
+                Logging.Add("WiCenterDaemon.EnterSuspendMode: Completed.", MessageLevel.Normal);
             }
         }
 
@@ -276,19 +276,19 @@ namespace TalriTro.WiCenterSDK
             if (suspendMode)
             {
                 suspendMode = false;
-                Logging.Add(String.Format("WiCenterDaemon.LeaveSuspendMode: Starting...", new object[0]), MessageLevel.Normal);
+                Logging.Add("WiCenterDaemon.LeaveSuspendMode: Starting...", MessageLevel.Normal);
 
                 try
                 {
                     HardwareManager.AdapterProtocols.Lock();
 
-                    foreach (AdapterProtocol b in HardwareManager.AdapterProtocols)
+                    foreach (AdapterProtocol protocol in HardwareManager.AdapterProtocols)
                     {
-                        if (b.IsPresent && b.InitializationState == AdapterProtocolInitializationState.Disabled)
+                        if (protocol.IsPresent && protocol.InitializationState == AdapterProtocolInitializationState.Disabled)
                         {
                             try
                             {
-                                b.StartManagement();
+                                protocol.StartManagement();
                             }
                             catch (Exception e)
                             {
@@ -305,7 +305,7 @@ namespace TalriTro.WiCenterSDK
                 // Auto connect resumes after the adapter protocols have been restarted.
                 NetworkAutoConnectManager.Resume();
 
-                Logging.Add(String.Format("WiCenterDaemon.LeaveSuspendMode: Completed.", new object[0]), MessageLevel.Normal);
+                Logging.Add("WiCenterDaemon.LeaveSuspendMode: Completed.", MessageLevel.Normal);
             }
         }
 
